@@ -34,11 +34,11 @@ namespace FacturaElectronicaCR_CS
                 
 
                 string IDP_CLIENT_ID = "api-stag";
-                string IDP_URI = "https://idp.comprobanteselectronicos.go.cr/auth/realms/rut-stag/protocol/openid-connect/token";
+                string IDP_URI = Properties.Settings.Default.UrlIdpHacienda + "/auth/realms/rut-stag/protocol/openid-connect/token";
                 if (ambiente.Equals("P"))
                 {
                     IDP_CLIENT_ID = "api-prod";
-                    IDP_URI = "https://idp.comprobanteselectronicos.go.cr/auth/realms/rut/protocol/openid-connect/token";
+                    IDP_URI = Properties.Settings.Default.UrlIdpHacienda + "/auth/realms/rut/protocol/openid-connect/token";
                 }
 
 

@@ -22,5 +22,14 @@ namespace FacturaElectronicaCR_CS.Properties {
                 return ((string)(this["ConnectionString"]));
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://idp.comprobanteselectronicos.go.cr")]
+        public string UrlIdpHacienda {
+            get {
+                return ((string)(this["UrlIdpHacienda"]));
+            }
+        }
     }
 }
