@@ -25,7 +25,7 @@ namespace FacturaElectronicaCR_CS.Tests
 
         static Entorno()
         {
-            Directory.CreateDirectory(Carpeta + "C:/DSign/Temp");
+            Directory.CreateDirectory(Carpeta);
             File.Copy(Path.Combine(Bin, "data", "prueba.p12"), Llave);
             Environment.CurrentDirectory = Carpeta;
             using (SQLiteConnection conn = Conexion())
