@@ -49,11 +49,13 @@ namespace FacturaElectronicaCR_CS
                 parametrosFirma.DataFormat =
                     new DataFormat();
                 parametrosFirma.Signer = new Signer(certificado);
-                FileStream fs = new FileStream(pathXML + "_01_SF.xml", FileMode.Open);
-                SignatureDocument docXmlFirmado = xadesService.Sign(fs, parametrosFirma);
-                docXmlFirmado.Save(pathXML + "_02_Firmado.xml");
-                fs.Close();
-                docXmlFirmado = null;
+                using (FileStream fs = new FileStream(pathXML + "_01_SF.xml", FileMode.Open))
+                {
+                    SignatureDocument docXmlFirmado = xadesService.Sign(fs, parametrosFirma);
+                    docXmlFirmado.Save(pathXML + "_02_Firmado.xml");
+                    fs.Close();
+                    docXmlFirmado = null;
+                }
             }
             catch (Exception)
             {
@@ -97,7 +99,8 @@ namespace FacturaElectronicaCR_CS
                         tipo = tipo.Replace("\n", "");
                         tipo = tipo.Replace("\t", "");
 
-                        string rutaArchivoToken = utl.getTagChild("RUTA_ARCHIVOTOKEN", opciones);
+                        // An empty tag gives null, which stands for an empty path.
+                        string rutaArchivoToken = utl.getTagChild("RUTA_ARCHIVOTOKEN", opciones) ?? "";
                         rutaArchivoToken = rutaArchivoToken.Replace("\r", "");
                         rutaArchivoToken = rutaArchivoToken.Replace("\n", "");
                         rutaArchivoToken = rutaArchivoToken.Replace("\t", "");
@@ -112,9 +115,8 @@ namespace FacturaElectronicaCR_CS
                                 throw new Exception("Debe escoger una llave de hacienda para continuar");
                             }
                             FileInfo fileInfo = new FileInfo(fileDialog.FileName);
-                            // Extension keeps the dot and the comparison is case-sensitive, so
-                            // only files ending exactly in ".p12" are accepted.
-                            if (!fileInfo.Extension.Equals(".p12"))
+                            // Extension keeps the dot; ".p12" is compared in any case.
+                            if (!fileInfo.Extension.Equals(".p12", StringComparison.OrdinalIgnoreCase))
                             {
                                 throw new Exception("El archivo selecionado no es una llave de hacienda válida");
                             }
@@ -164,14 +166,16 @@ namespace FacturaElectronicaCR_CS
                         throw new Exception("Error no existen opciones de firma para proceder");
                 }
 
-                FileStream fs = new FileStream(pathXML + ".xml", FileMode.Open);
-                SignatureDocument docXmlFirmado = xadesService.Sign(fs, parametrosFirma);
-                // The output name keeps only the text before the first dot in pathXML, folder
-                // names included; "C:\\out\\F001" gives "C:\\out\\F001_signed.xml".
-                docXmlFirmado.Save(pathXML.Split('.')[0] + "_signed.xml");
-                fs.Close();
-                utl.writeToLog(workPath,"Firma con exito de " + pathXML + ".xml");
-                docXmlFirmado = null;
+                using (FileStream fs = new FileStream(pathXML + ".xml", FileMode.Open))
+                {
+                    SignatureDocument docXmlFirmado = xadesService.Sign(fs, parametrosFirma);
+                    // The output name keeps the folder and the file name's text before its first
+                    // dot; "C:\\out\\F001" gives "C:\\out\\F001_signed.xml".
+                    docXmlFirmado.Save(Path.Combine(Path.GetDirectoryName(pathXML), Path.GetFileName(pathXML).Split('.')[0]) + "_signed.xml");
+                    fs.Close();
+                    utl.writeToLog(workPath,"Firma con exito de " + pathXML + ".xml");
+                    docXmlFirmado = null;
+                }
             }
             catch (Exception ex)
             {

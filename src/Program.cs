@@ -38,7 +38,7 @@ namespace FacturaElectronicaCR_CS
             TokenHacienda token = new TokenHacienda();
             token.ambiente = utl.getTagChild("AMBIENTE", parametros);
             token.clave = clave;
-            token.GetTokenHacienda(utl.getTagChild("USUARIO", parametros), utl.getTagChild("PASSWORD", parametros));
+            token.GetTokenHacienda(utl.getTagChild("USUARIO", parametros), utl.getTagChild("PASSWORD", parametros)).GetAwaiter().GetResult();
             utl.writeEventFlow("FLOWEVENT", clave, path, "Token de hacienda obtenido");
 
             logEvent.STATUS = "OK";

@@ -8,6 +8,7 @@ using FacturaElectronicaCR_CS.Clases;
 using Newtonsoft.Json;
 using System.Data.SQLite;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace FacturaElectronicaCR_CS
 {
@@ -22,10 +23,10 @@ namespace FacturaElectronicaCR_CS
 
         /// <summary>
         /// Requests a password-grant token. ambiente "P" selects production and any other value
-        /// selects staging; a null ambiente throws before any request. Request failures are logged
-        /// and the application is closed instead of rethrowing.
+        /// selects staging; a null ambiente faults the returned task before any request. Request
+        /// failures are logged and the application is closed instead of rethrowing.
         /// </summary>
-        public async void GetTokenHacienda(string usuario, string password)
+        public async Task GetTokenHacienda(string usuario, string password)
         {
             try
             {
@@ -59,17 +60,17 @@ namespace FacturaElectronicaCR_CS
 
                     var res = await response.Content.ReadAsStringAsync();
 
-                    // The body is deserialized before the status check; on an error status tk is
-                    // unused and the body text decides the message.
-                    Token tk = JsonConvert.DeserializeObject<Token>(res);
+                    // On an error status the body is not deserialized; its text decides the message.
                     if (response.StatusCode != HttpStatusCode.OK)
                     {
                         // An invalid_grant body means wrong credentials or credentials for the
                         // other environment.
                         if(res.IndexOf("invalid_grant") != -1)
                             throw new Exception("Credenciales de hacienda inválidas o ambiente de hacienda erroneo");
-                        throw new Exception("Error: " + response.GetHashCode() + ":" + res);
+                        throw new Exception("Error: " + (int)response.StatusCode + ":" + res);
                     }
+
+                    Token tk = JsonConvert.DeserializeObject<Token>(res);
 
                     accessToken = tk.access_token;
                     refreshToken = tk.refresh_token;
@@ -129,7 +130,7 @@ namespace FacturaElectronicaCR_CS
                 ParamGlobales.writeLogReport();
                 // No separator is added, so workDirectory must end with one.
                 StreamWriter writer = new StreamWriter(ParamGlobales.workDirectory + logEvent.FILENAME + "_log.xml");
-                writer.Write("<DATA><STATUS>Fail" + logEvent.MSGEROR + "</STATUS></DATA>");
+                writer.Write("<DATA><STATUS>Fail" + System.Security.SecurityElement.Escape(logEvent.MSGEROR) + "</STATUS></DATA>");
                 writer.Close();
             }
 

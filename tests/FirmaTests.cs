@@ -49,7 +49,8 @@ namespace FacturaElectronicaCR_CS.Tests
         [Fact]
         public void FirmaXML2SigueLasOpcionesDeLaLlave()
         {
-            string factura = Entorno.Factura("F-64");
+            Directory.CreateDirectory(Entorno.Carpeta + "lote.1");
+            string factura = Entorno.Factura("lote.1/F-64");
             Firma firma = new Firma { workPath = Entorno.Carpeta, tipoCert = "P12" };
             firma.opciones = Opciones("64", Funciones.EncodeStrToBase64(Entorno.Llave), "1234");
             firma.FirmaXML2(factura);
@@ -59,6 +60,8 @@ namespace FacturaElectronicaCR_CS.Tests
             Assert.Equal("Opciones de token de hacienda invalidas", Entorno.FallaConMensaje(() => firma.FirmaXML2(factura)).Message);
             Assert.Contains("Firma fallida de " + factura + ".xml\nOpciones de token de hacienda invalidas",
                 File.ReadAllText(Entorno.Carpeta + "fac_" + DateTime.Now.ToString("d_M_yyyy") + ".log"));
+            firma.opciones = "<OPCIONES><TIPO>RU</TIPO><RUTA_ARCHIVOTOKEN></RUTA_ARCHIVOTOKEN></OPCIONES>";
+            Assert.Equal("Debe escoger una llave de hacienda para continuar", Entorno.FallaConMensaje(() => firma.FirmaXML2(factura)).Message);
             firma.opciones = "<OPCIONES><TIPO>64</TIPO></OPCIONES>";
             Assert.Equal("Opciones de token de hacienda invalidas", Entorno.FallaConMensaje(() => firma.FirmaXML2(factura)).Message);
             firma.opciones = null;

@@ -1,6 +1,8 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace FacturaElectronicaCR_CS.Tests
@@ -8,13 +10,15 @@ namespace FacturaElectronicaCR_CS.Tests
     public class TokenTests
     {
         [Fact]
-        public void ObtieneElTokenDelAmbienteDePruebas()
+        public async Task ObtieneElTokenDelAmbienteDePruebas()
         {
             Properties.Settings.Default["UrlIdpHacienda"] = Entorno.UrlServidor;
             TokenHacienda token = new TokenHacienda { ambiente = "S", clave = "clave-token" };
-            token.GetTokenHacienda("stag", "clave-stag");
+            await token.GetTokenHacienda("stag", "clave-stag");
             Assert.NotEmpty(token.accessToken);
             Assert.NotEmpty(token.refreshToken);
+            token.ambiente = null;
+            await Assert.ThrowsAsync<NullReferenceException>(() => token.GetTokenHacienda("stag", "clave-stag"));
         }
 
         /// <summary>Starts the built program on the parameters, its setting pointing at url.</summary>

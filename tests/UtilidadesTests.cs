@@ -25,6 +25,16 @@ namespace FacturaElectronicaCR_CS.Tests
         }
 
         [Fact]
+        public void GetRecursiveChildBuscaEnCadaHijoYSusHermanos()
+        {
+            DUtility utl = new DUtility();
+            string resp = null;
+            // A failed search shows a message box, which FallaConMensaje closes.
+            Entorno.FallaConMensaje(() => resp = utl.getRecursiveChild("C", "<R><A>texto</A><B><D/><C>1</C></B></R>"));
+            Assert.Equal("1", resp);
+        }
+
+        [Fact]
         public void IsEmptyCuentaAsteriscosEspaciosYComillasComoVacio()
         {
             DUtility utl = new DUtility();

@@ -21,6 +21,8 @@ namespace FacturaElectronicaCR_CS.Clases
     /// </summary>
     class DUtility
     {
+        private static readonly Object logSignLock = new Object();
+
         /*Methed file to base64*/
 
         public string fileToBase64(string path)
@@ -277,10 +279,10 @@ namespace FacturaElectronicaCR_CS.Clases
 
                     } else if (child.HasChildNodes)
                     {
-                        // Recursion stops at the first non-matching child that has children; later
-                        // siblings are never searched. InnerText carries no markup, so the nested
-                        // call's LoadXml usually fails and the catch turns that into null.
-                        return  getRecursiveChild(tag, child.InnerText);
+                        // The child's own XML is searched; later siblings are searched only when
+                        // it gives no match.
+                        resp = getRecursiveChild(tag, child.OuterXml);
+                        if (resp != "") break;
                         
                     }
                     else
@@ -402,9 +404,8 @@ namespace FacturaElectronicaCR_CS.Clases
 
             string path = @"C:\DSign\Temp\";
 
-            // A new lock object is created on each call, so this lock does not serialize
-            // concurrent calls.
-            Object thisLock = new Object();
+            // One lock object for all instances, so concurrent calls write one at a time.
+            Object thisLock = logSignLock;
 
             try
             {

@@ -35,9 +35,9 @@ namespace FacturaElectronicaCR_CS.Clases
 
             event_body = event_body + " <SIGNTIME>" + logEvent.SIGNTIME + "</SIGNTIME>" + "\n";
 
-            // MSGEROR is added only when it is non-empty. Values are inserted without XML
-            // escaping, so a '<' or '&' in any field makes the report invalid XML.
-            if (!da.isEmpty(logEvent.MSGEROR)) event_body = event_body + " <MSGEROR>" + logEvent.MSGEROR  + "</MSGEROR>" + "\n";
+            // MSGEROR is added only when it is non-empty, XML-escaped. The other values are
+            // inserted without XML escaping, so a '<' or '&' in them makes the report invalid XML.
+            if (!da.isEmpty(logEvent.MSGEROR)) event_body = event_body + " <MSGEROR>" + System.Security.SecurityElement.Escape(logEvent.MSGEROR)  + "</MSGEROR>" + "\n";
 
 
             event_body = event_body + "</logEvent>";
