@@ -180,7 +180,6 @@ namespace FacturaElectronicaCR_CS.Clases
             // e.g. " '* " returns true.
             if (str == null) { return true; }
             else if (str.Equals("")) { return true; }
-            else if (str.Equals("")) { return true; }
             else { var chars = new[] { '*', ' ', '\'' };   if (str.Trim(chars).Equals("")) { return true; } else { return false; }  }
 
         }/*Fin método*/
@@ -404,9 +403,6 @@ namespace FacturaElectronicaCR_CS.Clases
 
             string path = @"C:\DSign\Temp\";
 
-            // One lock object for all instances, so concurrent calls write one at a time.
-            Object thisLock = logSignLock;
-
             try
             {
 
@@ -415,7 +411,8 @@ namespace FacturaElectronicaCR_CS.Clases
                 string fecha = DateTime.Now.ToString("d-M-yyyy_HH:mm:ss");
                 string mensaje = fecha + " " + regEvent;
 
-                lock (thisLock)
+                // One lock object for all instances, so concurrent calls write one at a time.
+                lock (logSignLock)
                 {
                     if (System.IO.File.Exists(file))
                     {
