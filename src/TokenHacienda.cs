@@ -51,12 +51,10 @@ namespace FacturaElectronicaCR_CS
                 parameters.Add(new KeyValuePair<string, string>("username", usuario));
                 parameters.Add(new KeyValuePair<string, string>("password", password));
 
-                var url = IDP_URI;
-
                 var content = new FormUrlEncodedContent(parameters);
                 try
                 {
-                    var response = http.PostAsync(url, content).Result;
+                    var response = http.PostAsync(IDP_URI, content).Result;
 
                     var res = await response.Content.ReadAsStringAsync();
 
@@ -92,7 +90,7 @@ namespace FacturaElectronicaCR_CS
                     SQLiteDataReader reader = command.ExecuteReader();
                     int contador = 0;
                     while (reader.Read())
-                        contador = int.Parse(reader["TOTAL"]?.ToString() ?? "");
+                        contador = int.Parse(reader["TOTAL"].ToString());
 
                     m_dbConnection.Close();
 
